@@ -735,4 +735,600 @@ namespace ExprParser
       Initialize();
     }
   }
+  
+  /// <summary>
+  /// Text addition node whose operands are all text-typed; its calc step joins their results.
+  /// </summary>
+  public class OptSSPlusExpr : OptSExprBase, IOptPlusExpr, IOptExpr
+  {
+    public List<OptSExprBase> Positive;
+    
+    public void InitializePositive()
+    {
+      Positive = new List<OptSExprBase>();
+    }
+    
+    internal void Calc()
+    {
+      res = string.Concat(Positive.Select(a => a.res));
+    }
+    
+    internal IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
+    {
+      for (int i = 0; i < Positive.Count; i++)
+        Positive[i] = f(Positive[i]) as OptSExprBase;
+      return this;
+    }
+    
+    public IEnumerable<OptExprBase> GetPositive()
+    {
+      return Positive;
+    }
+    
+    public IEnumerable<OptExprBase> GetNegative()
+    {
+      return new OptExprBase[0];
+    }
+    
+    public override IEnumerable<string> GetVarNames(string[] nn, string[] ns, string[] no)
+    {
+      return Positive.SelectMany<OptSExprBase, string>(e => e.GetVarNames(nn, ns, no));
+    }
+    
+    public override IOptExpr FixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(e => e.FixVarExprs(sn, ss, so, nn, ns, no));
+    }
+    
+    public override IOptExpr UnFixVarExprs(string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(e => e.UnFixVarExprs(nn, ns, no));
+    }
+    
+    public override IOptExpr FinalFixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(e => e.FinalFixVarExprs(sn, ss, so, nn, ns, no));
+    }
+    
+    /// <summary>
+    /// Splices the operands of nested text sums of this kind in place of them.
+    /// </summary>
+    public override IOptExpr Openup()
+    {
+      TransformAllSubExprs(a => a.Openup());
+      if (!Positive.Any(a => a is OptSSPlusExpr)) return this;
+      OptSSPlusExpr result = new OptSSPlusExpr();
+      foreach (OptSExprBase e in Positive)
+      {
+        if (e is OptSSPlusExpr) result.Positive.AddRange((e as OptSSPlusExpr).Positive);
+        else result.Positive.Add(e);
+      }
+      return result;
+    }
+    
+    /// <summary>
+    /// Folds as OptSOPlusExpr does: all literals give one literal, and with two or more literals
+    /// each run of adjacent ones is joined into one.
+    /// </summary>
+    public override IOptExpr Optimize()
+    {
+      TransformAllSubExprs(a => a.Optimize().Openup().Optimize());
+      int k = Positive.Count(a => a is IOptLiteralExpr);
+      if (k == Positive.Count)
+      {
+        Calc();
+        return new OptSLiteralExpr(res);
+      }
+      if (k < 2) return this;
+      OptSSPlusExpr result = new OptSSPlusExpr();
+      foreach (OptSExprBase e in Positive)
+      {
+        int last = result.Positive.Count - 1;
+        if (e is IOptLiteralExpr && last >= 0 && result.Positive[last] is IOptLiteralExpr)
+          result.Positive[last] = new OptSLiteralExpr(result.Positive[last].res + e.res);
+        else result.Positive.Add(e);
+      }
+      return result;
+    }
+    
+    public override Action GetCalc()
+    {
+      Action res = null;
+      foreach (OptSExprBase x in Positive)
+      {
+        res += x.GetCalc();
+      }
+      res += Calc;
+      return res;
+    }
+    
+    public override string ToString()
+    {
+      string res = "";
+      res = string.Format("[ {0} ]", string.Join("+", Positive));
+      return res;
+    }
+    
+    public OptSSPlusExpr()
+    {
+      InitializePositive();
+    }
+  }
+  
+  /// <summary>
+  /// Number addition node whose operands are all number-typed, so its calc step needs no type
+  /// checks.
+  /// </summary>
+  public class OptNNPlusExpr : OptNExprBase, IOptPlusExpr, IOptExpr
+  {
+    public List<OptNExprBase> Positive;
+    public List<OptNExprBase> Negative;
+    
+    public void InitializeLists()
+    {
+      Positive = new List<OptNExprBase>();
+      Negative = new List<OptNExprBase>();
+    }
+    
+    internal void Calc()
+    {
+      double q = 0;
+      for (int i = 0; i < Positive.Count; i++)
+        q += Positive[i].res;
+      for (int i = 0; i < Negative.Count; i++)
+        q -= Negative[i].res;
+      res = q;
+    }
+    
+    internal IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
+    {
+      for (int i = 0; i < Positive.Count; i++)
+        Positive[i] = f(Positive[i]) as OptNExprBase;
+      for (int i = 0; i < Negative.Count; i++)
+        Negative[i] = f(Negative[i]) as OptNExprBase;
+      return this;
+    }
+    
+    public IEnumerable<OptExprBase> GetPositive()
+    {
+      return Positive;
+    }
+    
+    public IEnumerable<OptExprBase> GetNegative()
+    {
+      return Negative;
+    }
+    
+    public override IEnumerable<string> GetVarNames(string[] nn, string[] ns, string[] no)
+    {
+      NumericVarNameFinder finder = new NumericVarNameFinder(nn, ns, no);
+      return Positive.SelectMany<OptNExprBase, string>(finder.CollectPositiveVarNames)
+        .Concat(Negative.SelectMany<OptNExprBase, string>(finder.CollectNegativeVarNames));
+    }
+    
+    public override IOptExpr FixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      NumericFixVarExprsMapper mapper = new NumericFixVarExprsMapper(sn, ss, so, nn, ns, no);
+      return TransformAllSubExprs(mapper.FixSubExpr);
+    }
+    
+    public override IOptExpr UnFixVarExprs(string[] nn, string[] ns, string[] no)
+    {
+      NumericUnFixVarExprsMapper mapper = new NumericUnFixVarExprsMapper(nn, ns, no);
+      return TransformAllSubExprs(mapper.UnFixSubExpr);
+    }
+    
+    public override IOptExpr FinalFixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      NumericFinalFixVarExprsMapper mapper = new NumericFinalFixVarExprsMapper(sn, ss, so, nn, ns, no);
+      return TransformAllSubExprs(mapper.FinalFixSubExpr);
+    }
+    
+    /// <summary>
+    /// Splices nested number sums; one on the negative side adds its sides swapped, so
+    /// [a]-[[b]-[c]] becomes [a+c]-[b].
+    /// </summary>
+    public override IOptExpr Openup()
+    {
+      TransformAllSubExprs(a => a.Openup());
+      if (!Positive.Concat(Negative).Any(a => a is OptNNPlusExpr)) return this;
+      OptNNPlusExpr result = new OptNNPlusExpr();
+      foreach (OptNExprBase e in Positive) AddSpliced(e, result.Positive, result.Negative);
+      foreach (OptNExprBase e in Negative) AddSpliced(e, result.Negative, result.Positive);
+      return result;
+    }
+    
+    internal static void AddSpliced(OptNExprBase e, List<OptNExprBase> same, List<OptNExprBase> other)
+    {
+      OptNNPlusExpr sum = e as OptNNPlusExpr;
+      if (sum == null) same.Add(e);
+      else
+      {
+        same.AddRange(sum.Positive);
+        other.AddRange(sum.Negative);
+      }
+    }
+    
+    /// <summary>
+    /// All literals give one literal; with two or more literals they fold into one that leads the
+    /// positive side.
+    /// </summary>
+    public override IOptExpr Optimize()
+    {
+      TransformAllSubExprs(a => a.Optimize().Openup().Optimize());
+      int k = Positive.Concat(Negative).Count(IsLiteral);
+      double q = Positive.Where(IsLiteral).Sum(a => a.res) - Negative.Where(IsLiteral).Sum(a => a.res);
+      if (k == Positive.Count + Negative.Count) return new OptNLiteralExpr(q);
+      if (k < 2) return this;
+      OptNNPlusExpr result = new OptNNPlusExpr();
+      result.Positive.Add(new OptNLiteralExpr(q));
+      result.Positive.AddRange(Positive.Where(a => !IsLiteral(a)));
+      result.Negative.AddRange(Negative.Where(a => !IsLiteral(a)));
+      return result;
+    }
+    
+    public override Action GetCalc()
+    {
+      Action res = null;
+      foreach (OptNExprBase x in Positive.Concat(Negative))
+      {
+        res += x.GetCalc();
+      }
+      res += Calc;
+      return res;
+    }
+    
+    public override string ToString()
+    {
+      string res = "";
+      res = string.Format("( [{0}]-[{1}] )", string.Join("+", Positive), string.Join("+", Negative));
+      return res;
+    }
+    
+    public OptNNPlusExpr()
+    {
+      InitializeLists();
+    }
+    
+    public bool IsLiteral(OptNExprBase p)
+    {
+      return p is IOptLiteralExpr;
+    }
+  }
+  
+  /// <summary>
+  /// General multiplication node: Positive factors, Negative divisors. Numbers multiply and divide
+  /// (null counts as 0); one text factor is repeated as many times as the product of the others.
+  /// </summary>
+  public class OptOMltExpr : OptOExprBase, IOptExpr
+  {
+    public List<OptExprBase> Positive;
+    public List<OptExprBase> Negative;
+    
+    /// <summary>
+    /// The longest string .NET can hold.
+    /// </summary>
+    internal const int MaxStringLength = 0x3FFFFFDF;
+    
+    public void InitializeLists()
+    {
+      Positive = new List<OptExprBase>();
+      Negative = new List<OptExprBase>();
+    }
+    
+    internal void Calc()
+    {
+      string s = null;
+      double q = 1;
+      for (int i = 0; i < Positive.Count; i++)
+      {
+        object o = Positive[i].GetRes();
+        if (o is string)
+        {
+          if (s != null) throw new CannotMltALotStringsException(this);
+          s = o as string;
+        }
+        else q *= (o != null) ? (double)o : 0;
+      }
+      for (int i = 0; i < Negative.Count; i++)
+      {
+        object o = Negative[i].GetRes();
+        if (o is string || s != null) throw new CannotDivStringExprException(this);
+        q /= (o != null) ? (double)o : 0;
+      }
+      if (s == null) res = q;
+      else res = RepeatString(s, q);
+    }
+    
+    /// <summary>
+    /// The count must be whole and not negative, and the result must fit in a string.
+    /// </summary>
+    internal string RepeatString(string s, double count)
+    {
+      if (count != Math.Floor(count)) throw new CannotConvertToIntException(this, count);
+      if (count < 0) throw new CanNotMltNegStringException(this, count);
+      if (s.Length * count > MaxStringLength) throw new TooBigStringException(this, s.Length * count);
+      return string.Concat(Enumerable.Repeat(s, (int)count));
+    }
+    
+    internal IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
+    {
+      for (int i = 0; i < Positive.Count; i++)
+        Positive[i] = f(Positive[i]) as OptExprBase;
+      for (int i = 0; i < Negative.Count; i++)
+        Negative[i] = f(Negative[i]) as OptExprBase;
+      return this;
+    }
+    
+    public override IEnumerable<string> GetVarNames(string[] nn, string[] ns, string[] no)
+    {
+      VarNameFinder finder = new VarNameFinder(nn, ns, no);
+      return Positive.SelectMany<OptExprBase, string>(finder.CollectPositiveVarNames)
+        .Concat(Negative.SelectMany<OptExprBase, string>(finder.CollectNegativeVarNames));
+    }
+    
+    public override IOptExpr FixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      FixVarExprsMapper mapper = new FixVarExprsMapper(sn, ss, so, nn, ns, no);
+      return TransformAllSubExprs(mapper.FixSubExpr);
+    }
+    
+    public override IOptExpr UnFixVarExprs(string[] nn, string[] ns, string[] no)
+    {
+      UnFixVarExprsMapper mapper = new UnFixVarExprsMapper(nn, ns, no);
+      return TransformAllSubExprs(mapper.UnFixSubExpr);
+    }
+    
+    public override IOptExpr FinalFixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      FinalFixVarExprsMapper mapper = new FinalFixVarExprsMapper(sn, ss, so, nn, ns, no);
+      return TransformAllSubExprs(mapper.FinalFixSubExpr);
+    }
+    
+    public override IOptExpr Openup()
+    {
+      return TransformAllSubExprs(a => a.Openup());
+    }
+    
+    /// <summary>
+    /// The errors that text-typed operands make sure of are thrown here already; number-typed
+    /// operands alone give a number node, and literals alone are calculated once.
+    /// </summary>
+    public override IOptExpr Optimize()
+    {
+      TransformAllSubExprs(a => a.Optimize().Openup().Optimize());
+      if (Positive.Count(a => a is OptSExprBase) > 1) throw new CannotMltALotStringsException(this);
+      if (Negative.Any(a => a is OptSExprBase) || (Positive.Any(a => a is OptSExprBase) && Negative.Any())) throw new CannotDivStringExprException(this);
+      if (Positive.Concat(Negative).All(a => a is OptNExprBase))
+      {
+        OptNNMltExpr res = new OptNNMltExpr();
+        res.Positive = Positive.ConvertAll<OptNExprBase>(a => a as OptNExprBase);
+        res.Negative = Negative.ConvertAll<OptNExprBase>(a => a as OptNExprBase);
+        return res.Optimize();
+      }
+      if (!Positive.Concat(Negative).All(a => a is IOptLiteralExpr)) return this;
+      Calc();
+      if (res is string) return new OptSLiteralExpr(res as string);
+      return new OptNLiteralExpr((double)res);
+    }
+    
+    public override Action GetCalc()
+    {
+      Action res = null;
+      foreach (OptExprBase x in Positive.Concat(Negative))
+      {
+        res += x.GetCalc();
+      }
+      res += Calc;
+      return res;
+    }
+    
+    public override string ToString()
+    {
+      string res = "";
+      // Debug form, e.g. "( [a*b]/[c] )".
+      res = string.Format("( [{0}]/[{1}] )", string.Join("*", Positive), string.Join("*", Negative));
+      return res;
+    }
+    
+    public OptOMltExpr()
+    {
+      InitializeLists();
+    }
+  }
+  
+  /// <summary>
+  /// Number multiplication node whose operands are all number-typed.
+  /// </summary>
+  public class OptNNMltExpr : OptNExprBase, IOptExpr
+  {
+    public List<OptNExprBase> Positive;
+    public List<OptNExprBase> Negative;
+    
+    public void InitializeLists()
+    {
+      Positive = new List<OptNExprBase>();
+      Negative = new List<OptNExprBase>();
+    }
+    
+    internal void Calc()
+    {
+      double q = 1;
+      for (int i = 0; i < Positive.Count; i++)
+        q *= Positive[i].res;
+      for (int i = 0; i < Negative.Count; i++)
+        q /= Negative[i].res;
+      res = q;
+    }
+    
+    internal IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
+    {
+      for (int i = 0; i < Positive.Count; i++)
+        Positive[i] = f(Positive[i]) as OptNExprBase;
+      for (int i = 0; i < Negative.Count; i++)
+        Negative[i] = f(Negative[i]) as OptNExprBase;
+      return this;
+    }
+    
+    public override IEnumerable<string> GetVarNames(string[] nn, string[] ns, string[] no)
+    {
+      VarNameCollector collector = new VarNameCollector(nn, ns, no);
+      return Positive.SelectMany<OptNExprBase, string>(collector.CollectNumVarNames)
+        .Concat(Negative.SelectMany<OptNExprBase, string>(collector.CollectNumVarNamesAgain));
+    }
+    
+    public override IOptExpr FixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(new VarFixer(sn, ss, so, nn, ns, no).ApplyFixVarExprs);
+    }
+    
+    public override IOptExpr UnFixVarExprs(string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(new VarUnfixer(nn, ns, no).ApplyUnFixVarExprs);
+    }
+    
+    public override IOptExpr FinalFixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(new FinalVarFixer(sn, ss, so, nn, ns, no).ApplyFinalFixVarExprs);
+    }
+    
+    public override IOptExpr Openup()
+    {
+      return TransformAllSubExprs(a => a.Openup());
+    }
+    
+    /// <summary>
+    /// All literals give one literal; with two or more literals they fold into one that leads the
+    /// factors.
+    /// </summary>
+    public override IOptExpr Optimize()
+    {
+      TransformAllSubExprs(a => a.Optimize().Openup().Optimize());
+      int k = Positive.Concat(Negative).Count(a => a is IOptLiteralExpr);
+      double q = 1;
+      foreach (OptNExprBase e in Positive.Where(a => a is IOptLiteralExpr)) q *= e.res;
+      foreach (OptNExprBase e in Negative.Where(a => a is IOptLiteralExpr)) q /= e.res;
+      if (k == Positive.Count + Negative.Count) return new OptNLiteralExpr(q);
+      if (k < 2) return this;
+      OptNNMltExpr result = new OptNNMltExpr();
+      result.Positive.Add(new OptNLiteralExpr(q));
+      result.Positive.AddRange(Positive.Where(a => !(a is IOptLiteralExpr)));
+      result.Negative.AddRange(Negative.Where(a => !(a is IOptLiteralExpr)));
+      return result;
+    }
+    
+    public override Action GetCalc()
+    {
+      Action res = null;
+      foreach (OptNExprBase x in Positive.Concat(Negative))
+      {
+        res += x.GetCalc();
+      }
+      res += Calc;
+      return res;
+    }
+    
+    public override string ToString()
+    {
+      string res = "";
+      res = string.Format("( [{0}]/[{1}] )", string.Join("*", Positive), string.Join("*", Negative));
+      return res;
+    }
+    
+    public OptNNMltExpr()
+    {
+      InitializeLists();
+    }
+  }
+  
+  /// <summary>
+  /// Power node: Positive holds the base, then the exponents, applied left to right. Null counts
+  /// as 0, and text can't take part.
+  /// </summary>
+  public class OptNPowExpr : OptNExprBase, IOptExpr
+  {
+    public List<OptExprBase> Positive;
+    
+    public void InitializePositive()
+    {
+      Positive = new List<OptExprBase>();
+    }
+    
+    internal void Calc()
+    {
+      double q = 0;
+      for (int i = 0; i < Positive.Count; i++)
+      {
+        object o = Positive[i].GetRes();
+        if (o is string) throw new CannotPowStringException(this);
+        double d = (o != null) ? (double)o : 0;
+        q = (i == 0) ? d : Math.Pow(q, d);
+      }
+      res = q;
+    }
+    
+    internal IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
+    {
+      for (int i = 0; i < Positive.Count; i++)
+        Positive[i] = f(Positive[i]) as OptExprBase;
+      return this;
+    }
+    
+    public override IEnumerable<string> GetVarNames(string[] nn, string[] ns, string[] no)
+    {
+      return Positive.SelectMany<OptExprBase, string>(new VarNameFinder(nn, ns, no).CollectPositiveVarNames);
+    }
+    
+    public override IOptExpr FixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(new FixVarExprsMapper(sn, ss, so, nn, ns, no).FixSubExpr);
+    }
+    
+    public override IOptExpr UnFixVarExprs(string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(new UnFixVarExprsMapper(nn, ns, no).UnFixSubExpr);
+    }
+    
+    public override IOptExpr FinalFixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+    {
+      return TransformAllSubExprs(new FinalFixVarExprsMapper(sn, ss, so, nn, ns, no).FinalFixSubExpr);
+    }
+    
+    public override IOptExpr Openup()
+    {
+      return TransformAllSubExprs(a => a.Openup());
+    }
+    
+    public override IOptExpr Optimize()
+    {
+      TransformAllSubExprs(a => a.Optimize().Openup().Optimize());
+      if (Positive.Any(a => a is OptSExprBase)) throw new CannotPowStringException(this);
+      if (!Positive.All(a => a is IOptLiteralExpr)) return this;
+      Calc();
+      return new OptNLiteralExpr(res);
+    }
+    
+    public override Action GetCalc()
+    {
+      Action res = null;
+      foreach (OptExprBase x in Positive)
+      {
+        res += x.GetCalc();
+      }
+      res += Calc;
+      return res;
+    }
+    
+    public override string ToString()
+    {
+      string res = "";
+      res = string.Format("( {0} )", string.Join("^", Positive));
+      return res;
+    }
+    
+    public OptNPowExpr()
+    {
+      InitializePositive();
+    }
+  }
 }

@@ -9,6 +9,14 @@ using ExprParser_implementation______;
 namespace ExprParser
 {
 	/// <summary>
+	/// Any expression that can be asked for its result with numeric and text variables.
+	/// </summary>
+	public interface IExpr
+	{
+		object Calc(Dictionary<string, double> n_vars,Dictionary<string, string> s_vars);
+	}
+	
+	/// <summary>
 	/// base (abstract) expression, unable to Calc (compute result) - e.g. contains var defs.
 	/// 
 	/// </summary>

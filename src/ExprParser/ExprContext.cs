@@ -8,6 +8,22 @@ using PABCSystem_implementation______;
 namespace ExprParser
 {
 	/// <summary>
+	/// base of simple and complex areas
+	/// </summary>
+	public abstract class ExprContextArea
+	{
+		
+		public string debug_name;
+
+		public void InitArea()
+		{
+			if (string.IsNullOrEmpty(debug_name)) debug_name = "";
+		}
+
+		public abstract IList<ExprContextArea> GetSubAreas();
+				public ExprContextArea() => InitArea();
+	}
+	/// <summary>
 	/// simple area - for read / write anywhere
 	/// consists of <para>Start and End - starting and ending indecies</para> 
 	/// </summary>

@@ -8,6 +8,36 @@ using PABCSystem;
 namespace ExprParser
 {
 	/// <summary>
+	/// What the optimizer calls on any node, whatever its result type.
+	/// </summary>
+	public interface IOptExpr
+	{
+		IEnumerable<string> GetVarNames(string[] nn,string[] ns,string[] no);
+		IOptExpr FixVarExprs(double[] sn,string[] ss,object[] so,string[] nn,string[] ns,string[] no);
+		IOptExpr UnFixVarExprs(string[] nn,string[] ns,string[] no);
+		IOptExpr FinalFixVarExprs(double[] sn,string[] ss,object[] so,string[] nn,string[] ns,string[] no);
+		IOptExpr Openup();
+		IOptExpr Optimize();
+		Action GetCalc();
+	}
+	
+	/// <summary>
+	/// A sum whose added and subtracted operands can be spliced into another sum.
+	/// </summary>
+	public interface IOptPlusExpr
+	{
+		IEnumerable<OptExprBase> GetPositive();
+		IEnumerable<OptExprBase> GetNegative();
+	}
+	
+	/// <summary>
+	/// Marks a node whose res is known without calculating.
+	/// </summary>
+	public interface IOptLiteralExpr
+	{
+	}
+	
+	/// <summary>
 	/// determines method ToString() for all the type optimized-expressions
 	/// NOTE: all optimized expressions should be derived from one of:
 	/// OptNExprBase,OptSExprBase and OptOExprBase 
@@ -245,6 +275,192 @@ namespace ExprParser
 	}
 }
 #endregion // literal expressions
+#region variable expressions
+namespace ExprParser
+{
+	/// <summary>
+	/// variable not bound yet: it holds only its name
+	/// </summary>
+	public class OptVarExpr : OptOExprBase
+	{
+		
+		public string name;
+		
+		public void InitOptVar()
+		{
+			if (string.IsNullOrEmpty(name)) name = "";
+		}
+		public OptVarExpr(string name)
+		{
+			InitOptVar();
+			this.name = name;
+		}
+		public override IEnumerable<string> GetVarNames(string[] nn,string[] ns,string[] no)
+		{
+			return new string[] {name};
+		}
+		/// <summary>
+		/// Binds the name to its index in the first of nn, ns and no that holds it; a name found in
+		/// none stays unbound.
+		/// </summary>
+		public override IOptExpr FixVarExprs(double[] sn,string[] ss,object[] so,string[] nn,string[] ns,string[] no)
+		{
+			var i = Array.IndexOf(nn, name);
+			if (i >= 0) return new OptNVarExpr(sn, i);
+			i = Array.IndexOf(ns, name);
+			if (i >= 0) return new OptSVarExpr(ss, i);
+			i = Array.IndexOf(no, name);
+			if (i >= 0) return new OptOVarExpr(so, i);
+			return this;
+		}
+		/// <summary>
+		/// A name found in none of the lists can never get a value, so it becomes null.
+		/// </summary>
+		public override IOptExpr FinalFixVarExprs(double[] sn,string[] ss,object[] so,string[] nn,string[] ns,string[] no)
+		{
+			var result = FixVarExprs(sn, ss, so, nn, ns, no);
+			return (result == this) ? new OptNullLiteralExpr() : result;
+		}
+		public override string ToString()
+		{
+			return name;
+		}
+				protected internal OptVarExpr() => InitOptVar();
+	}
+
+	/// <summary>
+	/// number variable: its calc step reads its slot of the wrapper's n_vars
+	/// </summary>
+	public class OptNVarExpr : OptNExprBase
+	{
+		
+		internal double[] vals;
+		internal int index;
+		
+		public void InitOptNVar()
+		{
+		}
+		public OptNVarExpr(double[] vals,int index)
+		{
+			InitOptNVar();
+			this.vals = vals;
+			this.index = index;
+		}
+		internal void Calc()
+		{
+			res = vals[index];
+		}
+		public override Action GetCalc()
+		{
+			return Calc;
+		}
+		public override IEnumerable<string> GetVarNames(string[] nn,string[] ns,string[] no)
+		{
+			return new string[] {nn[index]};
+		}
+		/// <summary>
+		/// The unbound node keeps the number type, so the lists of number-typed nodes still hold it.
+		/// </summary>
+		public override IOptExpr UnFixVarExprs(string[] nn,string[] ns,string[] no)
+		{
+			return AsDefinitelyNumExpr(new OptVarExpr(nn[index]), null);
+		}
+		public override string ToString()
+		{
+			string result = default;
+			result = $"n_vars[{index}]";
+			return result;
+		}
+				protected internal OptNVarExpr() => InitOptNVar();
+	}
+
+	/// <summary>
+	/// text variable: its calc step reads its slot of the wrapper's s_vars
+	/// </summary>
+	public class OptSVarExpr : OptSExprBase
+	{
+		
+		internal string[] vals;
+		internal int index;
+		
+		public void InitOptSVar()
+		{
+		}
+		public OptSVarExpr(string[] vals,int index)
+		{
+			InitOptSVar();
+			this.vals = vals;
+			this.index = index;
+		}
+		internal void Calc()
+		{
+			res = vals[index];
+		}
+		public override Action GetCalc()
+		{
+			return Calc;
+		}
+		public override IEnumerable<string> GetVarNames(string[] nn,string[] ns,string[] no)
+		{
+			return new string[] {ns[index]};
+		}
+		public override IOptExpr UnFixVarExprs(string[] nn,string[] ns,string[] no)
+		{
+			return AsStrExpr(new OptVarExpr(ns[index]));
+		}
+		public override string ToString()
+		{
+			string result = default;
+			result = $"s_vars[{index}]";
+			return result;
+		}
+				protected internal OptSVarExpr() => InitOptSVar();
+	}
+
+	/// <summary>
+	/// variable of any other type: its calc step reads its slot of the wrapper's o_vars
+	/// </summary>
+	public class OptOVarExpr : OptOExprBase
+	{
+		
+		internal object[] vals;
+		internal int index;
+		
+		public void InitOptOVar()
+		{
+		}
+		public OptOVarExpr(object[] vals,int index)
+		{
+			InitOptOVar();
+			this.vals = vals;
+			this.index = index;
+		}
+		internal void Calc()
+		{
+			res = vals[index];
+		}
+		public override Action GetCalc()
+		{
+			return Calc;
+		}
+		public override IEnumerable<string> GetVarNames(string[] nn,string[] ns,string[] no)
+		{
+			return new string[] {no[index]};
+		}
+		public override IOptExpr UnFixVarExprs(string[] nn,string[] ns,string[] no)
+		{
+			return new OptVarExpr(no[index]);
+		}
+		public override string ToString()
+		{
+			string result = default;
+			result = $"o_vars[{index}]";
+			return result;
+		}
+				protected internal OptOVarExpr() => InitOptOVar();
+	}
+}
+#endregion // variable expressions
 #region lambdas
 namespace ExprParser
 {

@@ -6,6 +6,9 @@ using System.Linq;
 
 namespace ExprParser
 {
+	//Главная оптимизированная операция вычисляется через этот делегат
+public delegate void bt();
+
 	//Базовый класс для оптимизированных выражений, возвращающих значения разных типов
 public abstract class OptExprWrapper : IExpr
 	{

@@ -2,10 +2,18 @@ using PABCSystem;
 using ExprParser;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Numerics;
 
 namespace ExprParser_implementation______
 {
+//Операция, связывающая выражение с предыдущим
+public enum ArithOp { none, plus, minus, mlt, divide, pow }
+
+public delegate void OpInvoker(ArithOp a);
+
+public delegate void ActionWrapper();
+
 public struct ExprCoord
 {
 	public ArithOp Op;//Операция, с которой было связано выражение(слева)
@@ -96,6 +104,160 @@ public class CoordRecorder
                     }
         }
         
+        
+//Базовый класс функций с числовым результатом
+public abstract class OptNFuncExpr:OptNExprBase
+        {
+        public OptExprBase[] par;//Параметры
+        public string name;//Имя функции
+        
+        public abstract void CheckParams();
+        public abstract Type[] GetTps();
+        
+        /// <summary>
+        /// The count must be GetTps' count, and each parameter's result type the expected one or
+        /// object, which is only known when calculating.
+        /// </summary>
+        public void CheckParamsBase()
+            {
+            CheckParamsOf(this, name, par, GetTps());
+            }
+        
+        internal static void CheckParamsOf(OptExprBase sender, string name, OptExprBase[] par, Type[] tps)
+            {
+            if (par.Length != tps.Length) throw new InvalidFuncParamCountException(sender, name, tps.Length, par.Length);
+            for (var i = 0; i < par.Length; i++)
+                {
+                var t = par[i].GetResType();
+                if (t != tps[i] && t != typeof (object)) throw new InvalidFuncParamTypesException(sender, name, i, tps[i], t);
+                }
+            }
+        
+        internal static void TransformPars(OptExprBase[] par, Func<IOptExpr, IOptExpr> f)
+            {
+            for (var i = 0; i < par.Length; i++)
+                par[i] = f(par[i]) as OptExprBase;
+            }
+        
+        /// <summary>
+        /// Optimizes the parameters and tells whether all of them became literals.
+        /// </summary>
+        internal static bool OptimizePars(OptExprBase[] par)
+            {
+            TransformPars(par, p => p.Optimize().Openup().Optimize());
+            return par.All(p => p is IOptLiteralExpr);
+            }
+        
+        public override IEnumerable<string> GetVarNames(string[] nn, string[] ns, string[] no)
+            {
+            return par.SelectMany(new VarNameFinder(nn, ns, no).CollectPositiveVarNames);
+            }
+        public override IOptExpr FixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+            {
+            TransformPars(par, new VarFixer(sn, ss, so, nn, ns, no).ApplyFixVarExprs);
+            return this;
+            }
+        public override IOptExpr UnFixVarExprs(string[] nn, string[] ns, string[] no)
+            {
+            TransformPars(par, new VarUnfixer(nn, ns, no).ApplyUnFixVarExprs);
+            return this;
+            }
+        public override IOptExpr FinalFixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+            {
+            TransformPars(par, new FinalVarFixer(sn, ss, so, nn, ns, no).ApplyFinalFixVarExprs);
+            return this;
+            }
+        public override IOptExpr Openup()
+            {
+            TransformPars(par, p => p.Openup());
+            return this;
+            }
+        
+        /// <summary>
+        /// With only literal parameters the function is run once and its result kept as a literal.
+        /// </summary>
+        public override IOptExpr Optimize()
+            {
+            var literal = OptimizePars(par);
+            this.CheckParams();
+            if (!literal) return this;
+            GetCalc()?.Invoke();
+            return new OptNLiteralExpr(res);
+            }
+        
+        //Сначала вычисляются параметры, свой Calc добавляет наследник
+        public override Action GetCalc()
+            {
+            Action res = null;
+            foreach (var p in par)
+                res += p.GetCalc();
+            return res;
+            }
+        
+        public override string ToString()
+            {
+            return $"{name}({string.Join<OptExprBase>(",", par)})";
+            }
+        }
+//Базовый класс функций со строковым результатом
+public abstract class OptSFuncExpr:OptSExprBase
+        {
+        public OptExprBase[] par;//Параметры
+        public string name;//Имя функции
+        
+        public abstract void CheckParams();
+        public abstract Type[] GetTps();
+        
+        public void CheckParamsBase()
+            {
+            OptNFuncExpr.CheckParamsOf(this, name, par, GetTps());
+            }
+        
+        public override IEnumerable<string> GetVarNames(string[] nn, string[] ns, string[] no)
+            {
+            return par.SelectMany(new VarNameFinder(nn, ns, no).CollectPositiveVarNames);
+            }
+        public override IOptExpr FixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+            {
+            OptNFuncExpr.TransformPars(par, new VarFixer(sn, ss, so, nn, ns, no).ApplyFixVarExprs);
+            return this;
+            }
+        public override IOptExpr UnFixVarExprs(string[] nn, string[] ns, string[] no)
+            {
+            OptNFuncExpr.TransformPars(par, new VarUnfixer(nn, ns, no).ApplyUnFixVarExprs);
+            return this;
+            }
+        public override IOptExpr FinalFixVarExprs(double[] sn, string[] ss, object[] so, string[] nn, string[] ns, string[] no)
+            {
+            OptNFuncExpr.TransformPars(par, new FinalVarFixer(sn, ss, so, nn, ns, no).ApplyFinalFixVarExprs);
+            return this;
+            }
+        public override IOptExpr Openup()
+            {
+            OptNFuncExpr.TransformPars(par, p => p.Openup());
+            return this;
+            }
+        public override IOptExpr Optimize()
+            {
+            var literal = OptNFuncExpr.OptimizePars(par);
+            this.CheckParams();
+            if (!literal) return this;
+            GetCalc()?.Invoke();
+            return new OptSLiteralExpr(res);
+            }
+        public override Action GetCalc()
+            {
+            Action res = null;
+            foreach (var p in par)
+                res += p.GetCalc();
+            return res;
+            }
+        
+        public override string ToString()
+            {
+            return $"{name}({string.Join<OptExprBase>(",", par)})";
+            }
+        }
         
 //Это функции для типичных строковых операций
 public class OptFunc_Length:OptNFuncExpr

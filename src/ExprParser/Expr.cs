@@ -97,8 +97,8 @@ namespace ExprParser
 				{
 					case '(':
 					{
-						// Skips to the next ')' after the opening one, so operators inside it stay
-						// with the current operand.
+						// Skips to the ')' that closes this one, stepping over nested groups, so
+						// operators inside it stay with the current operand.
 						globalData.Counter.Current = text.FindNext(globalData.Counter.Current + 1,')') + 1;
 						break;
 					}

@@ -135,16 +135,16 @@ namespace ExprParser
 		/// </summary>
 		public static ExprContextArea Combine(string debug_name,params ExprContextArea[] a)
 		{
-			var together = a.SelectMany(SimpleExprContextArea.GetAllSimpleAreas).ToList();
-			// Names are cleared so merging does not chain old names; the combined name is set once
-			// at the end.
+			var together = a.SelectMany(SimpleExprContextArea.GetAllSimpleAreas).Select(area => new SimpleExprContextArea(area.Start, area.End)).ToList();
+			// Names of these copies are cleared so merging does not chain old names; the combined name
+			// is set once at the end, and the caller's areas stay as they were.
 			together.ForEach(ClearDebugName);
 			Func<List<SimpleExprContextArea>,bool> tryOne = MergeOverlappingAreas;
 			while(tryOne(together));
 			ExprContextArea result2;
 			if (together.Count==1) 
 			{
-				// Reuses the surviving simple area itself, renaming it rather than copying.
+				// Renames the surviving copy, never one of the caller's areas.
 				result2 = together[0];
 				result2.debug_name = debug_name;
 			}

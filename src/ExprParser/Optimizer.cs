@@ -7,7 +7,7 @@ using System.Linq;
 namespace ExprParser
 {
 	//Главная оптимизированная операция вычисляется через этот делегат
-public delegate void bt();
+public delegate void CalcProc();
 
 	//Базовый класс для оптимизированных выражений, возвращающих значения разных типов
 public abstract class OptExprWrapper : IExpr
@@ -24,7 +24,7 @@ public string[] o_vars_names;
 public object[] o_vars;
 
 //Главная оптимизированная операция
-public bt MainCalcProc;
+public CalcProc MainCalcProc;
 
 public abstract OptExprBase GetMain();
 public abstract void Optimize(List<string> nvn, List<string> svn);
@@ -76,7 +76,7 @@ protected internal OptExprBase OptBase(OptExprBase me, List<string> nvn, List<st
         var calc = e.GetCalc();
         // A null calc means nothing is left to compute at run time, for example a folded literal,
         // and StartCalc then skips the call.
-        MainCalcProc = calc != null ? new bt(calc.Invoke) : null;
+        MainCalcProc = calc != null ? new CalcProc(calc.Invoke) : null;
         return (OptExprBase)e;
     }
 
@@ -116,7 +116,7 @@ protected internal OptExprBase FinalOptBase(OptExprBase me, List<string> nvn, Li
         o_vars = ov;
         //Получаем оптимизированную функцию
         var calc = e.GetCalc();
-        MainCalcProc = calc != null ? new bt(calc.Invoke) : null;
+        MainCalcProc = calc != null ? new CalcProc(calc.Invoke) : null;
         return (OptExprBase)e;
     }
 

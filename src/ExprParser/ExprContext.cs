@@ -49,8 +49,7 @@ namespace ExprParser
 		/// </summary>
 		public override IList<ExprContextArea> GetSubAreas() 
 		{
-			var result = new ExprContextArea[] { this };
-			return result;
+			return new ExprContextArea[] { this };
 		}
 
 		/// <summary>
@@ -58,8 +57,7 @@ namespace ExprParser
 		/// </summary>
 		public static IEnumerable<SimpleExprContextArea> GetAllSimpleAreas(ExprContextArea a)
 		{
-			var result = a.GetSubAreas().SelectMany(GetSimpleAreasFor);
-			return result;
+			return a.GetSubAreas().SelectMany(GetSimpleAreasFor);
 
 		}
 
@@ -91,7 +89,7 @@ namespace ExprParser
 			return result;
 		}
 
-				protected internal static bool IsNonEmptyName(string a) { return a != "" && a != string.Empty;}
+				protected internal static bool IsNonEmptyName(string a) { return a != "";}
 
 		/// <summary>
 		/// Bounds are inclusive; a single index is Start == End, and End &lt; Start throws.
@@ -139,21 +137,20 @@ namespace ExprParser
 			// Names of these copies are cleared so merging does not chain old names; the combined name
 			// is set once at the end, and the caller's areas stay as they were.
 			together.ForEach(ClearDebugName);
-			Func<List<SimpleExprContextArea>,bool> tryOne = MergeOverlappingAreas;
-			while(tryOne(together));
-			ExprContextArea result2;
+			while(MergeOverlappingAreas(together));
+			ExprContextArea result;
 			if (together.Count==1) 
 			{
 				// Renames the surviving copy, never one of the caller's areas.
-				result2 = together[0];
-				result2.debug_name = debug_name;
+				result = together[0];
+				result.debug_name = debug_name;
 			}
-			else result2 = new ComplexExprContextArea
+			else result = new ComplexExprContextArea
 			{
 				SubAreas = together.ConvertAll(area => area as ExprContextArea),
 				debug_name = debug_name,
-			} as ExprContextArea;
-			return result2;
+			};
+			return result;
 		}
 		/// <summary>
 		/// Builds the default name by joining the non-empty input names with "+".
@@ -177,9 +174,9 @@ namespace ExprParser
 				/// </summary>
 				public static bool MergeOverlappingAreas(List<SimpleExprContextArea> a)
 		{
-			for (var i1 = a.Count - 2; i1 >= 0; i1 += -1)
+			for (var i1 = a.Count - 2; i1 >= 0; i1--)
 			{
-				for (var i2 = a.Count - 1; i2 >= i1 + 1; i2 += -1)
+				for (var i2 = a.Count - 1; i2 >= i1 + 1; i2--)
 				{
 					var tmp = a[i1];
 					if (SimpleExprContextArea.TryCombine(ref tmp,a[i2]))
@@ -194,15 +191,12 @@ namespace ExprParser
 		}
 		public static ExprContextArea ToContextArea(SimpleExprContextArea a)
 		{
-			var result = a as ExprContextArea;
-			return result;
+			return a;
 
 		}
 		public static string GetDebugName(ExprContextArea a)
 		{
-			string result;
-			result = a.debug_name;
-			return result;
+			return a.debug_name;
 
 		}
 		public static bool IsNonEmptyString(string a)

@@ -217,9 +217,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = base.res.ToString(OptExprBase.NumberFormat);
-			return result;
+			return base.res.ToString(OptExprBase.NumberFormat);
 		}
 		protected internal OptNLiteralExpr() => InitOptNLiteral();
 	}
@@ -240,11 +238,9 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
 			// Strings of 100 characters or more are cut to 100 and their full length appended,
 			// e.g. "aaa…"[250].
-			result = (base.res.Length >= 100) ? $"\"{base.res.Substring(0, 100)}...\"[{base.res.Length}]" : $"\"{base.res}\"";
-			return result;
+			return (base.res.Length >= 100) ? $"\"{base.res.Substring(0, 100)}...\"[{base.res.Length}]" : $"\"{base.res}\"";
 		}
 				protected internal OptSLiteralExpr() => InitOptSLiteral();
 	}
@@ -268,9 +264,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = "null";
-			return result;
+			return "null";
 		}
 	}
 }
@@ -367,9 +361,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"n_vars[{index}]";
-			return result;
+			return $"n_vars[{index}]";
 		}
 				protected internal OptNVarExpr() => InitOptNVar();
 	}
@@ -410,9 +402,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"s_vars[{index}]";
-			return result;
+			return $"s_vars[{index}]";
 		}
 				protected internal OptSVarExpr() => InitOptSVar();
 	}
@@ -453,9 +443,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"o_vars[{index}]";
-			return result;
+			return $"o_vars[{index}]";
 		}
 				protected internal OptOVarExpr() => InitOptOVar();
 	}
@@ -487,16 +475,14 @@ namespace ExprParser
 		}
 		public IEnumerable<string> CollectNumVarNames(OptNExprBase a)
 		{
-			var y = a;
-			return y.GetVarNames(NumVarNames,StrVarNames,ObjVarNames);
+			return a.GetVarNames(NumVarNames,StrVarNames,ObjVarNames);
 		}
 		/// <summary>
 		/// Does the same as CollectNumVarNames.
 		/// </summary>
 		public IEnumerable<string> CollectNumVarNamesAgain(OptNExprBase a)
 		{
-			var y = a;
-			return y.GetVarNames(NumVarNames,StrVarNames,ObjVarNames);
+			return a.GetVarNames(NumVarNames,StrVarNames,ObjVarNames);
 		}
 				protected internal VarNameCollector() => InitVarNameCollector();
 	}
@@ -532,8 +518,7 @@ namespace ExprParser
 		/// </summary>
 		public IOptExpr ApplyFixVarExprs(IOptExpr a)
 		{
-			var o = a;
-			return o.FixVarExprs(NumValues,StrValues,ObjValues,NumVarNames,StrVarNames,ObjVarNames);
+			return a.FixVarExprs(NumValues,StrValues,ObjValues,NumVarNames,StrVarNames,ObjVarNames);
 		}
 				protected internal VarFixer() => InitVarFixer();
 	}
@@ -559,8 +544,7 @@ namespace ExprParser
 		}
 		public IOptExpr ApplyUnFixVarExprs(IOptExpr a)
 		{
-			var o = a;
-			return o.UnFixVarExprs(NumVarNames,StrVarNames,ObjVarNames);
+			return a.UnFixVarExprs(NumVarNames,StrVarNames,ObjVarNames);
 		}
 				protected internal VarUnfixer() => InitVarUnfixer();
 	}
@@ -592,8 +576,7 @@ namespace ExprParser
 		}
 		public IOptExpr ApplyFinalFixVarExprs(IOptExpr a)
 		{
-			var o = a;
-			return o.FinalFixVarExprs(NumValues,StrValues,ObjValues,NumVarNames,StrVarNames,ObjVarNames);
+			return a.FinalFixVarExprs(NumValues,StrValues,ObjValues,NumVarNames,StrVarNames,ObjVarNames);
 		}
 				protected internal FinalVarFixer() => InitFinalVarFixer();
 	}

@@ -206,9 +206,7 @@ public override object Calc(Dictionary<string, double> n_vars, Dictionary<string
 	}
 //Вернуть строку, "описывающую" выражение
 public override string ToString() {
-        var s = "";
-        s = Main.ToString();
-        return s;
+        return Main.ToString();
     }
 
 }
@@ -229,11 +227,9 @@ public override void FinalOptimize(List<string> nvn, List<string> svn) {
 //Метод вычисления
 public string CalcS(Dictionary<string, double> n_vars, Dictionary<string, string> s_vars)
     {
-        var res = "";
         StartCalc(n_vars, s_vars);
         // The result comes from res, which StartCalc's call has just filled.
-        res = Main.res;
-        return res;
+        return Main.res;
     }
 public override object Calc(Dictionary<string, double> n_vars, Dictionary<string, string> s_vars)
     {
@@ -248,9 +244,7 @@ public override object Calc(Dictionary<string, double> n_vars, Dictionary<string
 	}
 //Вернуть строку, "описывающую" выражение
 public override string ToString() {
-        var s = "";
-        s = Main.ToString();
-        return s;
+        return Main.ToString();
     }
 
 }
@@ -273,7 +267,7 @@ public override object Calc(Dictionary<string, double> n_vars, Dictionary<string
     {
     StartCalc(n_vars, s_vars);
     // GetRes is used because the result type is not known here.
-    return (Main.GetRes());
+    return Main.GetRes();
     }
 	public OptOExprWrapper(OptOExprBase Main)
 	{
@@ -284,9 +278,7 @@ public override object Calc(Dictionary<string, double> n_vars, Dictionary<string
 	}
 //Вернуть строку, "описывающую" выражение
 public override string ToString() {
-        var s = "";
-        s = Main.ToString();
-        return s;
+        return Main.ToString();
     }
 
 }

@@ -37,7 +37,6 @@ namespace ExprParser
 		/// </summary>
 		public static Expr FromString(string text, int i1, int i2)
 		{
-			var ArithPriorities = false;
 			var globalData = new CoordRecorder();
 			globalData.Counter = new IndexCounter(i1);
 			globalData.Coords = new List<ExprCoord>();
@@ -74,7 +73,7 @@ namespace ExprParser
 				{
 					// Only digits, letters, '_' or parentheses may start an operand; anything else
 					// throws InvalidCharException.
-					if (text[globalData.Counter.Current - 1].IsDigit() || ArithPriorities || text[globalData.Counter.Current - 1].IsLetter() || text[globalData.Counter.Current - 1] == '_' || text[globalData.Counter.Current - 1] == '(' || text[globalData.Counter.Current - 1] == ')') // ops can follow in new expressions
+					if (text[globalData.Counter.Current - 1].IsDigit() || text[globalData.Counter.Current - 1].IsLetter() || text[globalData.Counter.Current - 1] == '_' || text[globalData.Counter.Current - 1] == '(' || text[globalData.Counter.Current - 1] == ')') // ops can follow in new expressions
 					{
 						globalData.curr.Op = ArithOp.none;
 						globalData.curr.FirstIndex = globalData.Counter.Current;
@@ -185,9 +184,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = val.ToString();
-			return result;
+			return val.ToString();
 		}
 				protected internal NLiteralExpr() => InitNumLiteral();
 	}
@@ -209,9 +206,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"\"{val}\"";
-			return result;
+			return $"\"{val}\"";
 		}
 				protected internal SLiteralExpr() => InitStrLiteral();
 	}
@@ -245,9 +240,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"(+[{Positive.JoinIntoString("+")}]-[{Negative.JoinIntoString("+")}])";
-			return result;
+			return $"(+[{Positive.JoinIntoString("+")}]-[{Negative.JoinIntoString("+")}])";
 		}
 		public PlusExpr() => InitPlusExpr();
 	}
@@ -260,9 +253,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"(*[{Positive.JoinIntoString("*")}]/[{Negative.JoinIntoString("*")}])";
-			return result;
+			return $"(*[{Positive.JoinIntoString("*")}]/[{Negative.JoinIntoString("*")}])";
 		}
 		public MltExpr() => InitMltExpr();
 	}
@@ -275,10 +266,8 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
 			// First() throws on an empty Positive list.
-			result = $"PowExpr({Positive.First()}^[{Positive.Skip(1).JoinIntoString(",")}])";
-			return result;
+			return $"PowExpr({Positive.First()}^[{Positive.Skip(1).JoinIntoString(",")}])";
 		}
 		public PowExpr() => InitPowExpr();
 	}
@@ -302,9 +291,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"{name}({Args.JoinIntoString(",")})";
-			return result;
+			return $"{name}({Args.JoinIntoString(",")})";
 		}
 				protected internal FuncExpr() => InitFuncExpr();
 	}
@@ -325,9 +312,7 @@ namespace ExprParser
 		}
 		public override string ToString()
 		{
-			string result = default;
-			result = $"{name}";
-			return result;
+			return $"{name}";
 		}
 				protected internal VarExpr() => InitVarExpr();
 	}

@@ -82,12 +82,10 @@ namespace ExprParser
     /// <summary>
     /// Flattens one level of nesting. A child that is both an addition node and a text node has its
     /// positive operands spliced into a new node in place of the child. Example: [a+[b+c]+d]
-    /// becomes [a+b+c+d]. Children are opened up first, so deeper nesting is already flat. flag is
-    /// never changed, so every such child is spliced.
+    /// becomes [a+b+c+d]. Children are opened up first, so deeper nesting is already flat.
     /// </summary>
     public override IOptExpr Openup()
     {
-      bool flag = true;
       TransformAllSubExprs(a => a.Openup());
       IOptExpr res;
       // When no child can be spliced, the current node is returned unchanged, with no new
@@ -98,7 +96,7 @@ namespace ExprParser
         foreach (OptExprBase e in Positive)
         {
           IOptPlusExpr sop = e as IOptPlusExpr;
-          if (e is OptSExprBase && flag && sop != null)
+          if (e is OptSExprBase && sop != null)
           {
             result.Positive.AddRange(sop.GetPositive());
             continue;
@@ -203,10 +201,8 @@ namespace ExprParser
     
     public override string ToString()
     {
-      string res = "";
       // Debug form, e.g. "[ a+b ]".
-      res = string.Format("[ {0} ]", string.Join("+", Positive));
-      return res;
+      return string.Format("[ {0} ]", string.Join("+", Positive));
     }
     
     public OptSOPlusExpr()
@@ -536,10 +532,8 @@ namespace ExprParser
     
     public override string ToString()
     {
-      string res = "";
       // Debug form, e.g. "( [a+b]-[c] )".
-      res = string.Format("( [{0}]-[{1}] )", string.Join("+", Positive), string.Join("+", Negative));
-      return res;
+      return string.Format("( [{0}]-[{1}] )", string.Join("+", Positive), string.Join("+", Negative));
     }
     
     public OptOPlusExpr()
@@ -844,9 +838,7 @@ namespace ExprParser
     
     public override string ToString()
     {
-      string res = "";
-      res = string.Format("[ {0} ]", string.Join("+", Positive));
-      return res;
+      return string.Format("[ {0} ]", string.Join("+", Positive));
     }
     
     public OptSSPlusExpr()
@@ -980,9 +972,7 @@ namespace ExprParser
     
     public override string ToString()
     {
-      string res = "";
-      res = string.Format("( [{0}]-[{1}] )", string.Join("+", Positive), string.Join("+", Negative));
-      return res;
+      return string.Format("( [{0}]-[{1}] )", string.Join("+", Positive), string.Join("+", Negative));
     }
     
     public OptNNPlusExpr()
@@ -1125,10 +1115,8 @@ namespace ExprParser
     
     public override string ToString()
     {
-      string res = "";
       // Debug form, e.g. "( [a*b]/[c] )".
-      res = string.Format("( [{0}]/[{1}] )", string.Join("*", Positive), string.Join("*", Negative));
-      return res;
+      return string.Format("( [{0}]/[{1}] )", string.Join("*", Positive), string.Join("*", Negative));
     }
     
     public OptOMltExpr()
@@ -1230,9 +1218,7 @@ namespace ExprParser
     
     public override string ToString()
     {
-      string res = "";
-      res = string.Format("( [{0}]/[{1}] )", string.Join("*", Positive), string.Join("*", Negative));
-      return res;
+      return string.Format("( [{0}]/[{1}] )", string.Join("*", Positive), string.Join("*", Negative));
     }
     
     public OptNNMltExpr()
@@ -1321,9 +1307,7 @@ namespace ExprParser
     
     public override string ToString()
     {
-      string res = "";
-      res = string.Format("( {0} )", string.Join("^", Positive));
-      return res;
+      return string.Format("( {0} )", string.Join("^", Positive));
     }
     
     public OptNPowExpr()

@@ -3,7 +3,6 @@ using ExprParser;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Numerics;
 
 namespace ExprParser_implementation______
 {
@@ -18,11 +17,11 @@ public struct ExprCoord
 {
 	public ArithOp Op;//Операция, с которой было связано выражение(слева)
 	/// <summary>
-	/// FirstIndex and SecondIndex are positions in the parsed operand sequence, and Op joins the
-	/// left operand to the right one.
+	/// FirstIndex and SecondIndex are the first and last positions of one operand in the text,
+	/// 1-based and inclusive, and Op joins it to the operand on its left.
 	/// </summary>
-	public int FirstIndex;//Индекс резальта, к которому было привязано правое выражение
-	public int SecondIndex;//Индекс выражения справа
+	public int FirstIndex;//Индекс первого символа выражения
+	public int SecondIndex;//Индекс последнего символа выражения
 
 /// <summary>
 /// Compares field by field. Equals and GetHashCode are not overridden, so the default struct
@@ -57,12 +56,9 @@ public class SimpleExprFactory
         {
         }
         
-        public Tuple<ArithOp, Expr> CreateExpr(ExprCoord dd)
+        public Tuple<ArithOp, Expr> CreateExpr(ExprCoord d)
         {
-        ExprCoord d = default(ExprCoord);
-        d = dd;
-        // The copy into d is a plain struct value copy. GetSimpleExpr cuts the piece of text that
-        // d describes.
+        // GetSimpleExpr cuts the piece of text that d describes.
         return Tuple.Create(d.Op, ExprParser_implementation______.GetSimpleExpr(text, d));
         }
         }
@@ -85,7 +81,7 @@ public class CoordRecorder
         {
         public IndexCounter Counter;//позиция
         public List<ExprCoord> Coords;//результирующий СЕКВЕНЦИАЛЬНЫЙ список(т.е. каждое следующее решается с учетом предыдущего)
-        public ExprCoord curr;//Текущий ciord
+        public ExprCoord curr;//Текущий coord
         
         /// <summary>
         /// Closes the current coordinate at the position before the counter, records it, then
@@ -95,12 +91,11 @@ public class CoordRecorder
         /// </summary>
         public void AddCoord(ArithOp a)
                     {
-                    var Op = a;
                     curr.SecondIndex = Counter.Current - 1;
                     Coords.Add(curr);
                     Counter.Current = Counter.Current + 1;
                     curr.FirstIndex = Counter.Current;
-                    curr.Op = Op;
+                    curr.Op = a;
                     }
         }
         
@@ -268,9 +263,7 @@ public class OptFunc_Length:OptNFuncExpr
             }
         public override Type[] GetTps()
             {
-            var t = new Type[1];
-            t[0] = typeof (string);
-            return  t;
+            return new Type[] { typeof (string) };
             }
         public void Calc()
             {
@@ -307,9 +300,7 @@ public class OptFunc_Num:OptNFuncExpr
             }
         public override Type[] GetTps()
             {
-            var t = new Type[1];
-            t[0] = typeof (string);
-            return  t;
+            return new Type[] { typeof (string) };
             }
         public void Calc()
             {
@@ -343,9 +334,7 @@ public class OptFunc_Ord:OptNFuncExpr
             }
         public override Type[] GetTps()
             {
-            var t = new Type[1];
-            t[0] = typeof (string);
-            return  t;
+            return new Type[] { typeof (string) };
             }
         public void Calc()
             {
@@ -386,9 +375,7 @@ public class OptFunc_DeflyNum:OptNFuncExpr
             }
         public override Type[] GetTps()
             {
-            var t = new Type[1];
-            t[0] = typeof (object);
-            return  t;
+            return new Type[] { typeof (object) };
             }
         public void Calc()
             {
@@ -450,9 +437,7 @@ public class OptFunc_Str:OptSFuncExpr
             }
         public override Type[] GetTps()
             {
-            var t = new Type[1];
-            t[0] = typeof (object);
-            return  t;
+            return new Type[] { typeof (object) };
             }
         public void Calc()
             {
